@@ -1,0 +1,116 @@
+using System;
+using TrekDrive;
+using Xunit;
+
+public class WarpGeneratorTests
+{
+    [Fact]
+    public void TheDriveIsReadyOnlyWhenEveryCoilIsCharged()
+    {
+        Host host = new Host("SWWarpCore", "SWWarpCoil", "SWWarpCoil", "SWWarpGenerator");
+        host.Use("Warp Core Status");
+        host.vessel.parts[1].Modules[0].Events["ChargeCoil"].Invoke();
+        host.Run(2510);
+
+        host.Use("Check Ready Status");
+        Assert.Equal("Not Ready", host.Module<SW_ModuleWarpGenerator>().driveStatus);
+
+        host.vessel.parts[2].Modules[0].Events["ChargeCoil"].Invoke();
+        host.Run(2510);
+        host.Use("Check Ready Status");
+        Assert.Equal("Ready", host.Module<SW_ModuleWarpGenerator>().driveStatus);
+    }
+
+    [Fact]
+    public void AReadyDriveWarpsOnChargeAndADriveThatIsNotReadyStaysOff()
+    {
+        Host host = Flight.ReadyDrive();
+        SW_ModuleWarpGenerator generator = host.Module<SW_ModuleWarpGenerator>();
+        host.Use("Warp Core Status");
+        double radius = host.vessel.orbit.radius;
+        double charge = host.Stored("ElectricCharge");
+
+        host.Use("Engage Warp Drive");
+        host.vessel.ctrlState.mainThrottle = 0.5f;
+        host.Run(10);
+
+        Assert.Equal((float)generator.maxWarp * 0.5f, generator.currentWF);
+        Assert.True(host.vessel.orbit.radius > radius);
+        // A start-up pull of one tick's electricityReq, then electricityReq * (1 + throttle) a tick.
+        Assert.Equal(charge - generator.electricityReq * 0.02 * (1 + 10 * 1.5), host.Stored("ElectricCharge"), 3);
+
+        Host unready = new Host("SWWarpCore", "SWWarpCoil", "SWWarpGenerator");
+        unready.Use("Toggle Warp Drive");
+        unready.Run(1);
+        Assert.False(unready.Module<SW_ModuleWarpGenerator>().driveActive);
+    }
+
+    [Fact]
+    public void TheDriveStopsWithTooLittleElectricCharge()
+    {
+        Host host = Flight.ReadyDrive();
+        host.Use("Warp Core Status");
+        host.Take("ElectricCharge", host.Stored("ElectricCharge") - 10);
+
+        host.Use("Engage Warp Drive");
+        host.vessel.ctrlState.mainThrottle = 0.5f;
+        string printed = Flight.Printed(() => host.Run(1));
+
+        Assert.Contains("[screen] WARP DRIVE DEACTIVATED - NOT ENOUGH ELECTRIC CHARGE!", printed);
+        Assert.False(host.Module<SW_ModuleWarpGenerator>().driveActive);
+    }
+
+    [Fact]
+    public void LeavingWarpMakesTheOrbitCircularInEasyModeOnly()
+    {
+        Host host = Flight.ReadyDrive();
+        host.Use("Engage Warp Drive");
+        host.vessel.ctrlState.mainThrottle = 0.5f;
+        host.Run(20);
+        host.vessel.ctrlState.mainThrottle = 0f;
+        host.Run(1);
+
+        double circular = Math.Sqrt(host.vessel.mainBody.gravParameter / host.vessel.orbit.radius);
+        Assert.Equal(circular, host.Speed(), 6);
+
+        host.Use("Toggle Orbit Mode");
+        host.Use("Engage Warp Drive");
+        host.vessel.ctrlState.mainThrottle = 0.5f;
+        host.Run(20);
+        host.vessel.ctrlState.mainThrottle = 0f;
+        host.Run(1);
+
+        Assert.Equal(circular, host.Speed(), 6);
+        Assert.NotEqual(circular, Math.Sqrt(host.vessel.mainBody.gravParameter / host.vessel.orbit.radius), 6);
+    }
+
+    [Fact]
+    public void GravityBrakeAroundTheMoonAddsThePlanetsTerm()
+    {
+        Host host = new Host("SWWarpGenerator");
+        host.Run(1);
+        CelestialBody planet = FlightGlobals.Bodies[1];
+        CelestialBody moon = FlightGlobals.Bodies[2];
+        host.vessel.orbit.UpdateFromStateVectors(new Vector3d(moon.Radius + 100000, 0, 0), new Vector3d(0, 500, 0), moon, 0);
+
+        SW_ModuleWarpGenerator generator = host.Module<SW_ModuleWarpGenerator>();
+        generator.GravityBrake();
+
+        double moonTerm = Math.Pow(0.95 * moon.Radius / (moon.Radius + 100000), 0.9);
+        double planetTerm = Math.Pow(0.95 * planet.Radius / moon.orbit.radius, 0.9);
+        Assert.Equal(1 - moonTerm - planetTerm, generator.GravityBrakes, 12);
+    }
+
+    [Fact]
+    public void AtLeastOneCoilIsRequiredAndStagingCountsTheCoilParts()
+    {
+        Host host = new Host("SWWarpCore", "SWWarpCoil", "SWWarpCoil", "SWWarpGenerator");
+        SW_ModuleWarpGenerator generator = host.Module<SW_ModuleWarpGenerator>();
+        generator.minNacelles = 0;
+
+        host.Stage();
+
+        Assert.Equal(1, generator.minNacelles);
+        Assert.Equal(2, generator.numNacelles);
+    }
+}
