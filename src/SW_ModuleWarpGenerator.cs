@@ -265,8 +265,9 @@ namespace TrekDrive
                 }
             }
 
-            // Needs the charged count to equal numNacelles exactly, not just reach it.
-            if ((numCoilsCharged == numNacelles) && !OtherActive()) // Check if each detected nacelle has a charged coil, that there aren't other active drives
+            // Needs enough coil parts, and the charged count to equal numNacelles exactly, not just
+            // reach it.
+            if (enoughWarpCoils && (numCoilsCharged == numNacelles) && !OtherActive()) // Check if each detected nacelle has a charged coil, that there aren't other active drives
             {
                 allCoilsCharged = true;
                 driveStatus = "Ready";

@@ -19,6 +19,11 @@ public class WarpGeneratorTests
         host.Run(2510);
         host.Use("Check Ready Status");
         Assert.Equal("Ready", host.Module<SW_ModuleWarpGenerator>().driveStatus);
+
+        Host noCoil = new Host("SWWarpCore", "SWWarpGenerator");
+        noCoil.Run(1);
+        noCoil.Use("Check Ready Status");
+        Assert.Equal("Not Ready", noCoil.Module<SW_ModuleWarpGenerator>().driveStatus);
     }
 
     [Fact]
