@@ -22,7 +22,7 @@ namespace TrekDrive
 
         private float interval = 60f;
 
-        private float deutDensity = UnityEngine.Random.Range(0f, 1f);
+        private float deutDensity;
 
         public int deutID = PartResourceLibrary.Instance.GetDefinition("LqdDeuterium").id;
 
@@ -48,6 +48,7 @@ namespace TrekDrive
             base.OnStart(state);
             // Area of the intake disc, pi times radius squared, set once at start.
             this.crossSecArea = 3.14159274f * this.collectionRadius * this.collectionRadius;
+            this.deutDensity = UnityEngine.Random.Range(0f, 1f);
         }
 
         private bool DriveActive()

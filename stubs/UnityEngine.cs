@@ -1,6 +1,8 @@
 // A stand-in for Unity, the engine under the game: only the members that the plug-in calls.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -107,8 +109,15 @@ namespace UnityEngine
     {
         private static readonly System.Random generator = new System.Random();
 
+        /// <summary>
+        /// As in Unity, refused from a MonoBehaviour constructor or field initializer.
+        /// </summary>
         public static float Range(float min, float max)
         {
+            if (new StackTrace().GetFrames().Any(f => f.GetMethod() is ConstructorInfo c && typeof(MonoBehaviour).IsAssignableFrom(c.DeclaringType)))
+            {
+                throw new InvalidOperationException("Random.Range was called while a MonoBehaviour was being made; call it from Start instead.");
+            }
             return min + (float)generator.NextDouble() * (max - min);
         }
     }
