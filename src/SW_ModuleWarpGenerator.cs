@@ -439,7 +439,8 @@ namespace TrekDrive
                 }
             }
 
-            GravityBrakes = 1 - GravityBrakes;
+            // Terms that add up past one brake the warp fully.
+            GravityBrakes = Math.Max(0.0, 1 - GravityBrakes);
         }
     }
 }

@@ -104,6 +104,11 @@ public class WarpGeneratorTests
         double moonTerm = Math.Pow(0.95 * moon.Radius / (moon.Radius + 100000), 0.9);
         double planetTerm = Math.Pow(0.95 * planet.Radius / moon.orbit.radius, 0.9);
         Assert.Equal(1 - moonTerm - planetTerm, generator.GravityBrakes, 12);
+
+        // Close to the Mun's ground the terms add up past one: the brake stops the warp.
+        host.vessel.orbit.UpdateFromStateVectors(new Vector3d(moon.Radius + 1000, 0, 0), new Vector3d(0, 500, 0), moon, 0);
+        generator.Engage(1f);
+        Assert.Equal(moon.Radius + 1000, host.vessel.orbit.radius, 6);
     }
 
     [Fact]
