@@ -330,6 +330,7 @@ namespace TrekDrive
                 if (throttle > 0.0f)
                 {
                     Disengage();
+                    previousThrotState = 0f;
                 }
 
                 driveActive = false;
@@ -362,8 +363,9 @@ namespace TrekDrive
                         currentWF = 0f;
                         ScreenMessages.PostScreenMessage("WARP COILS DISCHARGED - CANNOT GO TO WARP!");
                     }
-                // Recording the throttle lets the return to zero be detected exactly once.
-                previousThrotState = throttle;
+                // Recording the throttle lets the return to zero be detected exactly once; a warp
+                // that the coils ended has disengaged already.
+                previousThrotState = driveActive ? throttle : 0f;
 
             } 
             

@@ -62,6 +62,11 @@ public class WarpCoilTests
         Assert.Equal("Not Charged", coil.chargeStatus);
         Assert.Contains("[screen] WARP COILS DISCHARGED - CANNOT GO TO WARP!", printed);
         Assert.False(host.Module<SW_ModuleWarpGenerator>().driveActive);
+
+        host.vessel.orbit.UpdateFromStateVectors(host.vessel.orbit.pos.xzy, new Vector3d(0, 3000, 0), host.vessel.mainBody, 0);
+        host.vessel.ctrlState.mainThrottle = 0f;
+        host.Run(1);
+        Assert.Equal(3000, host.Speed(), 6);
     }
 
     [Fact]

@@ -55,14 +55,21 @@ public class WarpGeneratorTests
     {
         Host host = Flight.ReadyDrive();
         host.Use("Warp Core Status");
-        host.Take("ElectricCharge", host.Stored("ElectricCharge") - 10);
-
         host.Use("Engage Warp Drive");
         host.vessel.ctrlState.mainThrottle = 0.5f;
+        host.Run(10);
+
+        host.Take("ElectricCharge", host.Stored("ElectricCharge") - 10);
         string printed = Flight.Printed(() => host.Run(1));
 
         Assert.Contains("[screen] WARP DRIVE DEACTIVATED - NOT ENOUGH ELECTRIC CHARGE!", printed);
         Assert.False(host.Module<SW_ModuleWarpGenerator>().driveActive);
+
+        // The warp has disengaged already: a later burn stays when the throttle comes back to zero.
+        host.vessel.orbit.UpdateFromStateVectors(host.vessel.orbit.pos.xzy, new Vector3d(0, 3000, 0), host.vessel.mainBody, 0);
+        host.vessel.ctrlState.mainThrottle = 0f;
+        host.Run(1);
+        Assert.Equal(3000, host.Speed(), 6);
     }
 
     [Fact]
