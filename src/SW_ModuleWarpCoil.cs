@@ -157,6 +157,8 @@ namespace TrekDrive
                 // Refreshed every tick, so charging stops on the first tick with no connected
                 // plasma.
                 vessel.GetConnectedResourceTotals(warpPlasmaID, out warpPlasmaAmnt, out warpPlasmaMaxAmnt);                
+                // Charging goes on from the saved percentage, which discharge and warp lower.
+                warpPlasma = percentCharged * (double)warpPlasmaNeeded / 100.0;
 
                 if (warpPlasmaAmnt > 0)
                 {
@@ -214,7 +216,6 @@ namespace TrekDrive
                 part.GetPartRenderers().FirstOrDefault<Renderer>().material.SetColor("_EmissiveColor", dischargeColor);
                
 
-                // Resetting warpPlasma makes the next charge start from empty.
                 if (percentCharged <= 0f)
                 {
                     warpPlasma = 0f;

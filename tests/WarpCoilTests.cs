@@ -11,6 +11,16 @@ public class WarpCoilTests
         Assert.True(coil.percentCharged >= 100f);
         Assert.Equal("Charged", coil.chargeStatus);
         Assert.Equal(1f, coil.Glow(), 3);
+
+        // A charge saved halfway goes on from there after a load.
+        Host halfway = new Host("SWWarpCore", "SWWarpCoil");
+        halfway.Use("Warp Core Status");
+        halfway.Use("Charge Warp Coils");
+        halfway.Run(1250);
+        halfway.Reload();
+        halfway.Use("Charge Warp Coils");
+        halfway.Run(1);
+        Assert.Equal(50.04f, halfway.Module<SW_ModuleWarpCoil>().percentCharged, 2);
     }
 
     [Fact]
