@@ -254,13 +254,15 @@ namespace TrekDrive
 
                 for (int j = 0; j < loopPML.Count; ++j)
                 {
-                    if (loopPML[j] is SW_ModuleWarpCoil)
+                    // Counts each coil part other than this one once, as SetupDrive does.
+                    if ((loopPML[j] is SW_ModuleWarpCoil) && FlightGlobals.ActiveVessel.parts[index] != part)
                     {
                         if (FlightGlobals.ActiveVessel.parts[index].FindModulesImplementing<SW_ModuleWarpCoil>().First().coilCharged) // Find # of charged coils
                         {
                             numCoilsCharged++;
                             Debug.Log("[TrekDrive] Number of Charged Coils: " + numCoilsCharged);
                         }
+                        break;
                     }
                 }
             }

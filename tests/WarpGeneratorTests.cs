@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using TrekDrive;
 using Xunit;
 
@@ -24,6 +25,19 @@ public class WarpGeneratorTests
         noCoil.Run(1);
         noCoil.Use("Check Ready Status");
         Assert.Equal("Not Ready", noCoil.Module<SW_ModuleWarpGenerator>().driveStatus);
+
+        // A coil part counts once however many coils it holds, and the generator's own part not at all.
+        Host combined = new Host("SWWarpCore", "SWWarpCoil", "SWWarpGenerator");
+        foreach (Part part in combined.vessel.parts.Skip(1))
+        {
+            part.Modules.Add(new SW_ModuleWarpCoil { part = part });
+        }
+        combined.Use("Warp Core Status");
+        combined.Run(1300);
+        combined.Use("Charge Warp Coils");
+        combined.Run(2510);
+        combined.Use("Check Ready Status");
+        Assert.Equal("Ready", combined.Module<SW_ModuleWarpGenerator>().driveStatus);
     }
 
     [Fact]
