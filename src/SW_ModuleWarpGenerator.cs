@@ -180,8 +180,9 @@ namespace TrekDrive
 
         private void SetupDrive() // Called - OnLoad, OnUnpack, OnActive and on the first FixedUpdate.  Does not require significant processor power.
         {
-            // Recounts from zero on each call. enoughWarpCoils is only ever set to true here.
+            // Recounts from zero on each call.
             numNacelles = 0;
+            enoughWarpCoils = false;
 
             Debug.Log("[TrekDrive] Drive Setup Started.");
 

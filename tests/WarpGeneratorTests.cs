@@ -143,5 +143,11 @@ public class WarpGeneratorTests
 
         Assert.Equal(1, generator.minNacelles);
         Assert.Equal(2, generator.numNacelles);
+
+        // With its coil parts gone, staging again leaves the drive short of coils.
+        host.vessel.parts.RemoveRange(1, 2);
+        host.Stage();
+        host.Use("Check Ready Status");
+        Assert.Equal("Not Ready", generator.driveStatus);
     }
 }
