@@ -61,17 +61,16 @@ namespace TrekDrive
             else
             {
                 bool flag = false;
-                // Scans the active vessel, not the vessel this part belongs to.
-                for (int i = 0; i < FlightGlobals.ActiveVessel.parts.Count; i++)
+                for (int i = 0; i < base.vessel.parts.Count; i++)
                 {
-                    PartModuleList modules = FlightGlobals.ActiveVessel.parts[i].Modules;
+                    PartModuleList modules = base.vessel.parts[i].Modules;
                     for (int j = 0; j < modules.Count; j++)
                     {
                         // Skips any warp generator on this collector's own part, and reads only
                         // the first one on each other part.
-                        if (modules[j] is SW_ModuleWarpGenerator && FlightGlobals.ActiveVessel.parts[i] != base.part)
+                        if (modules[j] is SW_ModuleWarpGenerator && base.vessel.parts[i] != base.part)
                         {
-                            flag = FlightGlobals.ActiveVessel.parts[i].FindModulesImplementing<SW_ModuleWarpGenerator>().First<SW_ModuleWarpGenerator>().driveActive;
+                            flag = base.vessel.parts[i].FindModulesImplementing<SW_ModuleWarpGenerator>().First<SW_ModuleWarpGenerator>().driveActive;
                         }
                         if (flag)
                         {
@@ -89,14 +88,14 @@ namespace TrekDrive
         {
             if (HighLogic.LoadedSceneIsFlight)
             {
-                this.ship = FlightGlobals.ActiveVessel;
+                this.ship = base.vessel;
                 // Collects when switched on, off the ground and with no warp drive active, or
                 // whenever a warp drive is active and the throttle is at zero, even if the toggle
                 // is off.
                 if ((this.ship.situation != Vessel.Situations.PRELAUNCH
             && this.ship.situation != Vessel.Situations.LANDED && this.collecting 
                 && !this.DriveActive()) || (this.DriveActive() 
-                    && FlightGlobals.ActiveVessel.ctrlState.mainThrottle == 0f))
+                    && this.ship.ctrlState.mainThrottle == 0f))
                 {
                     if (this.elapsedTime <= this.interval)
                     {

@@ -6,8 +6,8 @@ namespace TrekDrive
 {
     /// <summary>
     /// Coil part module that turns warp plasma into a stored charge. The charge is kept as
-    /// percentCharged, 0 to 100, and shown as the part's glow. While an active generator on the
-    /// active vessel has throttle up, the coil also heats the part.
+    /// percentCharged, 0 to 100, and shown as the part's glow. While an active generator on its
+    /// vessel has throttle up, the coil also heats the part.
     /// </summary>
     public class SW_ModuleWarpCoil : PartModule
     {
@@ -108,13 +108,11 @@ namespace TrekDrive
         {
             if (HighLogic.LoadedSceneIsFlight)
             {
-                // Throttle and ship come from the active vessel, not necessarily the vessel this
-                // part is on.
-                throttle = FlightGlobals.ActiveVessel.ctrlState.mainThrottle;  // Gets the throttle
-                ship = FlightGlobals.ActiveVessel;
+                throttle = vessel.ctrlState.mainThrottle;  // Gets the throttle
+                ship = vessel;
             }
 
-            // Charging needs a warp core module somewhere on the active vessel. Without one, the
+            // Charging needs a warp core module somewhere on the vessel. Without one, the
             // request is cancelled and a message is shown.
             if (chargeWarpCoils && HighLogic.LoadedSceneIsFlight)
             {
