@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace TrekDrive
@@ -47,20 +46,19 @@ namespace TrekDrive
         {
             base.OnStart(state);
             // Area of the intake disc, pi times radius squared, set once at start.
-            this.crossSecArea = 3.14159274f * this.collectionRadius * this.collectionRadius;
+            this.crossSecArea = Mathf.PI * this.collectionRadius * this.collectionRadius;
             this.deutDensity = UnityEngine.Random.Range(0f, 1f);
         }
 
         private bool DriveActive()
         {
-            bool result;
             if (HighLogic.LoadedSceneIsEditor)
             {
-                result = false;
+                return false;
             }
             else
             {
-                bool flag = false;
+                bool driveActive = false;
                 for (int i = 0; i < base.vessel.parts.Count; i++)
                 {
                     PartModuleList modules = base.vessel.parts[i].Modules;
@@ -70,18 +68,16 @@ namespace TrekDrive
                         // the first one on each other part.
                         if (modules[j] is SW_ModuleWarpGenerator && base.vessel.parts[i] != base.part)
                         {
-                            flag = base.vessel.parts[i].FindModulesImplementing<SW_ModuleWarpGenerator>().First<SW_ModuleWarpGenerator>().driveActive;
+                            driveActive = base.vessel.parts[i].FindModulesImplementing<SW_ModuleWarpGenerator>().First<SW_ModuleWarpGenerator>().driveActive;
                         }
-                        if (flag)
+                        if (driveActive)
                         {
-                            result = true;
-                            return result;
+                            return true;
                         }
                     }
                 }
-                result = false;
+                return false;
             }
-            return result;
         }
 
         public void FixedUpdate()

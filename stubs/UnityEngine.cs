@@ -105,6 +105,11 @@ namespace UnityEngine
         }
     }
 
+    public static class Mathf
+    {
+        public const float PI = (float)Math.PI;
+    }
+
     public static class Random
     {
         private static readonly System.Random generator = new System.Random();
