@@ -90,7 +90,7 @@ namespace TrekDrive
             // the charged flag. Glow is percentCharged/100, so 60 gives grey 0.6.
             if( percentCharged > 0 && chargeStatus == "Charged")
             {
-                Color bottomColor = new Color((float)percentCharged / ((float)100f), (float)percentCharged / ((float)100f), (float)percentCharged / ((float)100f));
+                Color bottomColor = new Color(percentCharged / 100f, percentCharged / 100f, percentCharged / 100f);
                 part.GetPartRenderers().FirstOrDefault<Renderer>().material.SetColor("_EmissiveColor", bottomColor);
                 coilCharged = true;
                         
@@ -170,8 +170,8 @@ namespace TrekDrive
                     warpPlasma += resourceAmountConsumed;
                     // 0.1 of 250 needed adds 0.04 percent per tick, so a full charge takes 2500
                     // ticks, or 50 s.
-                    percentCharged = (float)warpPlasma / (float)warpPlasmaNeeded * 100f;
-                    newNormalizedTime = (float)percentCharged / ((float)100);
+                    percentCharged = (float)warpPlasma / warpPlasmaNeeded * 100f;
+                    newNormalizedTime = percentCharged / 100f;
 
                     Color emissionColor = new Color(newNormalizedTime, newNormalizedTime, newNormalizedTime);
                     part.GetPartRenderers().FirstOrDefault<Renderer>().material.SetColor("_EmissiveColor", emissionColor);
@@ -208,7 +208,7 @@ namespace TrekDrive
                 // tick.
                 float dischargeAmount = 100f * warpPlasmaConsumed * TimeWarp.fixedDeltaTime / warpPlasmaNeeded;
                 percentCharged = percentCharged - dischargeAmount;
-                newNormalizedTime = (float)percentCharged / ((float)100);
+                newNormalizedTime = percentCharged / 100f;
 
                 Color dischargeColor = new Color(newNormalizedTime, newNormalizedTime, newNormalizedTime);
                 part.GetPartRenderers().FirstOrDefault<Renderer>().material.SetColor("_EmissiveColor", dischargeColor);
@@ -271,7 +271,7 @@ namespace TrekDrive
                     vessel.GetConnectedResourceTotals(warpPlasmaID, out warpPlasmaAmnt, out warpPlasmaMaxAmnt);
 
                     // Consume Warp Plasma
-                    vessel.RequestResource(part, warpPlasmaID, warpPlasmaConsumed * (double)throttle * (double)TimeWarp.fixedDeltaTime, true);
+                    vessel.RequestResource(part, warpPlasmaID, warpPlasmaConsumed * (double)throttle * TimeWarp.fixedDeltaTime, true);
 
                     // Generate Heat
                     coilEfficiency = Math.Abs(coilEfficiency);
@@ -284,15 +284,15 @@ namespace TrekDrive
                     // Heat added per tick, not scaled by tick length. At full throttle the
                     // exponent is 0, so genOutput 2 and efficiency 0.5 add 2 degrees. At half
                     // throttle with coilOutput 2 the exponent is -3, a factor of about 0.05.
-                    part.temperature = part.temperature + (genOutput * 2 * (Math.Exp(3 * ( coilOutput * (double)throttle - coilOutput) )) * (1.0 - (double)coilEfficiency));
+                    part.temperature = part.temperature + (genOutput * 2 * (Math.Exp(3 * ( coilOutput * throttle - coilOutput) )) * (1.0 - coilEfficiency));
 
                     part.GetConnectedResourceTotals(warpPlasmaID, ResourceFlowMode.NULL, out amount, out percentage, false);
                     // When the plasma reachable from this part can't cover the tick's draw, the
                     // same number is taken off percentCharged. At full throttle, 5 * 0.02 = 0.1
                     // points per tick.
-                    if (amount < warpPlasmaConsumed * (double)throttle * (double)TimeWarp.fixedDeltaTime) // Consume capacitor if warp plasma falls
+                    if (amount < warpPlasmaConsumed * (double)throttle * TimeWarp.fixedDeltaTime) // Consume capacitor if warp plasma falls
                     {
-                        percentCharged = percentCharged - warpPlasmaConsumed * (float)throttle * TimeWarp.fixedDeltaTime;
+                        percentCharged = percentCharged - warpPlasmaConsumed * throttle * TimeWarp.fixedDeltaTime;
                     }
 
                     // Below the cutoff the coil stops counting as charged, but percentCharged
