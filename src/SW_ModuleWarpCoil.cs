@@ -90,15 +90,15 @@ namespace TrekDrive
             // the charged flag. Glow is percentCharged/100, so 60 gives grey 0.6.
             if( percentCharged > 0 && chargeStatus == "Charged")
             {
-                Color bottomColor = new Color(percentCharged / 100f, percentCharged / 100f, percentCharged / 100f);
-                part.GetPartRenderers().FirstOrDefault<Renderer>().material.SetColor("_EmissiveColor", bottomColor);
+                Color emissionColor = new Color(percentCharged / 100f, percentCharged / 100f, percentCharged / 100f);
+                part.GetPartRenderers().FirstOrDefault<Renderer>().material.SetColor("_EmissiveColor", emissionColor);
                 coilCharged = true;
                         
             }
             }
         }
 
-        private float newNormalizedTime;
+        private float glowLevel;
 
         // Variables for throttle updating
         private float throttle;
@@ -171,9 +171,9 @@ namespace TrekDrive
                     // 0.1 of 250 needed adds 0.04 percent per tick, so a full charge takes 2500
                     // ticks, or 50 s.
                     percentCharged = (float)warpPlasma / warpPlasmaNeeded * 100f;
-                    newNormalizedTime = percentCharged / 100f;
+                    glowLevel = percentCharged / 100f;
 
-                    Color emissionColor = new Color(newNormalizedTime, newNormalizedTime, newNormalizedTime);
+                    Color emissionColor = new Color(glowLevel, glowLevel, glowLevel);
                     part.GetPartRenderers().FirstOrDefault<Renderer>().material.SetColor("_EmissiveColor", emissionColor);
                 }
                else
@@ -208,9 +208,9 @@ namespace TrekDrive
                 // tick.
                 float dischargeAmount = 100f * warpPlasmaConsumed * TimeWarp.fixedDeltaTime / warpPlasmaNeeded;
                 percentCharged = percentCharged - dischargeAmount;
-                newNormalizedTime = percentCharged / 100f;
+                glowLevel = percentCharged / 100f;
 
-                Color dischargeColor = new Color(newNormalizedTime, newNormalizedTime, newNormalizedTime);
+                Color dischargeColor = new Color(glowLevel, glowLevel, glowLevel);
                 part.GetPartRenderers().FirstOrDefault<Renderer>().material.SetColor("_EmissiveColor", dischargeColor);
                
 
