@@ -348,7 +348,7 @@ namespace TrekDrive
                 Engage(throttle);
                 // Drains electricityReq * (1 + throttle) per second. At 50 and full throttle, that
                 // is 2 per 0.02 s tick.
-                vessel.RequestResource(part, ecID, electricityReq * (1.0 + (double)throttle) * (double)TimeWarp.fixedDeltaTime, true);// Drain charge based on throttle                             
+                vessel.RequestResource(part, ecID, electricityReq * (1.0 + throttle) * TimeWarp.fixedDeltaTime, true);// Drain charge based on throttle                             
                     
                 // Re-checking every warp tick lets a coil that drops below its cutoff end warp.
                 if (allCoilsCharged == true)
@@ -400,7 +400,7 @@ namespace TrekDrive
 
             // Moves along the part's up axis by velocity times tick length, through the floating
             // origin rather than through thrust.
-            Vector3d translate = (Vector3d)(ship.transform.position + (base.transform.up * (float)velocityIncrease));
+            Vector3d translate = ship.transform.position + (base.transform.up * (float)velocityIncrease);
             FloatingOrigin.SetOutOfFrameOffset(translate);
             
         }
